@@ -42,6 +42,18 @@ namespace SOLNOTEC.Devices
         /// <summary>demand flag</summary>
         public bool Demand { get; private set; }
 
+        /// <summary>Mode tokens of the gateway.</summary>
+        public const string modeCool = "cool";
+        public const string modeHeat = "heat";
+        public const string modeAuto = "auto";
+        public const string modeDry = "dry";
+        public const string modeFan = "fan";
+        /// <summary>One more mode token, shown as Heat.</summary>
+        public const string modeDryMx = "drymx";
+
+        /// <summary>Louver reply of a unit without louvers.</summary>
+        public const string louverNone = "none";
+
         /// <summary>Fan-speed codes and their names.</summary>
         public static readonly Dictionary<string, string> cSpeeds = new Dictionary<string, string>
         {

@@ -59,7 +59,7 @@ namespace SOLNOTEC.Devices
 				this.modes.Add( cFan, CoolMasterStatus.modeFan );
 
 			foreach ( KeyValuePair<string, string> level in CoolMasterStatus.cSpeeds )
-				if ( speeds.IndexOf( level.Value, StringComparison.Ordinal ) >= 0 )
+				if ( speeds.IndexOf( level.Value, StringComparison.OrdinalIgnoreCase ) >= 0 )
 					this.fanModes.Add( level.Key, level.Value );
 
 			SOLNOTECRange[] ranges = { this.heat, this.cool, this.auto };
@@ -127,9 +127,9 @@ namespace SOLNOTEC.Devices
 				isOn = status.isOn;
 				setAcMode( status.Mode );
 				currentMode = isOn ? effectiveMode( status.Mode ) : cOff;
-				currentTemp = driver.convertTempFromCpnToUnit( status.Room, status.isCelsius );
+				currentTemp = driver.ToUOM( status.Room, status.isCelsius );
 				hasCurrentTemp = true;
-				double setpoint = driver.convertTempFromCpnToUnit( status.Set, status.isCelsius );
+				double setpoint = driver.ToUOM( status.Set, status.isCelsius );
 				heat.value = setpoint;
 				cool.value = setpoint;
 				auto.value = setpoint;
@@ -174,24 +174,24 @@ namespace SOLNOTEC.Devices
 			if ( mode == cOff )
 			{
 				isOn = false;
-				driver.SendPacket( "set_unit_off://" + ID, ID );
+				driver.Command( "set_unit_off://" + ID, ID );
 				return;
 			}
 
 			setAcMode( mode );
-			driver.SendPacket( code + " " + ID, null );
+			driver.Command( code + " " + ID, null );
 			if ( !isOn )
-				driver.SendPacket( "set_unit_on://" + ID, null );
+				driver.Command( "set_unit_on://" + ID, null );
 			isOn = true;
-			driver.requestStatus( ID );
+			driver.QueueRefresh( ID );
 		}
 
-		public void setPower( bool on )
+		public override void setPower( bool on )
 		{
 			onConsole?.Invoke( $"CoolMasterUnit {ID} setPower {on}" );
 			isOn = on;
 			currentMode = on ? effectiveMode( acMode ) : cOff;
-			driver.SendPacket( (on ? "set_unit_on" : "set_unit_off") + " " + ID, ID );
+			driver.Command( (on ? "set_unit_on" : "set_unit_off") + " " + ID, ID );
 		}
 
 		public override void sendFanCommand( string command )
@@ -202,7 +202,7 @@ namespace SOLNOTEC.Devices
 				return;
 
 			currentFanMode = command;
-			driver.SendPacket( "set_ac_speed://" + ID + " " + code, ID );
+			driver.Command( "set_ac_speed://" + ID + " " + code, ID );
 		}
 
 		public override void sendSwingCommand( string command )
@@ -213,7 +213,7 @@ namespace SOLNOTEC.Devices
 				return;
 
 			currentSwing = command;
-			driver.SendPacket( "set_ac_louver://" + ID + " " + code, null );
+			driver.Command( "set_ac_louver://" + ID + " " + code, null );
 		}
 
 		public override void setAutoTemp( double temp ) { setSetPoint( temp ); }
@@ -230,14 +230,14 @@ namespace SOLNOTEC.Devices
 			cool.value = temp;
 			auto.value = temp;
 
-			driver.SendPacket( "set_ac_temp://" + ID + " " + driver.convertTempTo( temp ), ID );
+			driver.Command( "set_ac_temp://" + ID + " " + driver.ToToggled( temp ), ID );
 		}
 
-		public void resetFilter()
+		public override void resetFilter()
 		{
 			onConsole?.Invoke( "CoolMasterUnit " + ID + " resetFilter" );
 			setFilterSign( false );
-			driver.SendPacket( "reset_filter://" + ID, ID );
+			driver.Command( "reset_filter://" + ID, ID );
 		}
 
 		public override void sync()

@@ -450,19 +450,21 @@ namespace SOLNOTEC.Devices
                         gatewayCelsius = status.isCelsius;     // verify / adopt
                         lock (units)
                         {
-                            // Only the lookup and insert are locked; ApplyStatus runs outside so
+                            // Only the lookup and insert are locked; handleStatus runs outside so
                             // the lock is not held across unit callbacks.
                             isNew = !units.TryGetValue(status.UID, out unit);
                             if (isNew)
                             {
-                                props.TryGetValue(status.UID, out CoolMasterProps unitProps);
+                                // Props IDs carry the line prefix that status IDs lack.
+                                props.TryGetValue("L" + status.UID, out CoolMasterProps unitProps);
                                 unit = new CoolMasterUnit(this, status.UID, unitProps);
                                 unit.onConsole = onConsole;
                                 unit.onException = onException;
                                 units[status.UID] = unit;
                             }
                         }
-                        isChanged = unit.ApplyStatus(status);
+                        string failure = unit.failureCode;
+                        isChanged = unit.handleStatus(status);
                         // A new unit is not announced as updated; it is reported by OnAdded once
                         // its name query has run.
                         if (isNew)
@@ -471,13 +473,13 @@ namespace SOLNOTEC.Devices
                             onUpdate?.Invoke(unit);
                         // A fault is reported once per distinct code and only when the status
                         // changed, so repeated polls with the same fault stay silent.
-                        if (isChanged && status.Failure != "none" && status.Failure != unit.GetFailure())
+                        if (isChanged && status.Failure != "none" && status.Failure != failure)
                             onError?.Invoke("Unit " + unit.ID + " FAIL=" + status.Failure);
-                        unit.SetFailure(status.Failure);
                     }
                 }
                 foreach (CoolMasterUnit discovered in added)
                 {
+                    Queue("LL_" + discovered.ID + "_LOUVER", (ok, louver) => discovered.handleStatusLouvers(ok, louver.FirstOrDefault()));
                     // Announcement waits for the name query's reply, whatever its outcome; the
                     // reply lines are not read here.
                     Queue("LL_" + discovered.ID + "_NAME", (ok, name) => OnAdded(discovered));

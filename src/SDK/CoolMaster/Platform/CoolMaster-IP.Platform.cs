@@ -8,6 +8,7 @@ using Crestron.DeviceDrivers.SDK;
 
 using SOLNOTEC.Devices;
 using SOLNOTEC.BaseClass;
+using SOLNOTEC.License;
 using SOLNOTEC.SDK.Platform;
 using Crestron.DeviceDrivers.SDK.EntityModel.Values;
 
@@ -16,12 +17,14 @@ namespace SOLNOTEC.SDK.CoolMaster.Platform
     public class Platform :
         CPLLCSDKPlatform
     {
+        private static readonly string driverName = typeof(Platform).Assembly.GetName().Name;
+        private static readonly string platformVersionString = SOLNOTECLicenseFiles.driverVersion(typeof(Platform).Assembly);
         private readonly
             SOLNOTECCoolMaster coolMaster =
                       new SOLNOTECCoolMaster();
         /// <summary>
-        /// Remembers the last address, port and encryption used so repeated configuration calls do
-        /// not relink to the same target.
+        /// Remembers the last address, port, encryption and temperature scale used so repeated
+        /// configuration calls do not relink to the same target.
         /// </summary>
         private string lastLinkInfo = String.Empty;
         public Platform(DriverControllerCreationArgs args, DriverImplementationResources resources) :
@@ -154,12 +157,12 @@ namespace SOLNOTEC.SDK.CoolMaster.Platform
                                 encrypted == "__AdvancedConfigurationStep_Encryption_Encrypt__";
 
             if (port <= 0) port = 10102;
-            string linkInfo = $"{ip}.{port}.{connectEncrypt}";
+            string linkInfo = $"{ip}.{port}.{connectEncrypt}.{CIO.isCelsius}";
             // An empty address never links and leaves the last link info as it was.
             if (!string.IsNullOrEmpty(ip) && linkInfo != lastLinkInfo)
             {
                 lastLinkInfo = linkInfo;
-                coolMaster.Link(ip, port, connectEncrypt);
+                coolMaster.Link(ip, port, CIO.isCelsius);
                 onEnd();
             }
         }
