@@ -175,7 +175,7 @@ namespace CoolMaster.Tests
         }
 
         [Fact]
-        public void A_dropped_connection_marks_units_unavailable()
+        public void A_dropped_connection_marks_units_unavailable_until_the_driver_reconnects()
         {
             var gateway = Helpers.StartGateway();
             using var driver = new SOLNOTECCoolMaster();
@@ -186,6 +186,11 @@ namespace CoolMaster.Tests
 
             gateway.Stop();
             Helpers.Until(() => disconnected);
+
+            var again = GatewayStandIn.Gateway.Load(Helpers.UnitsFile);
+            again.Start(gateway.Port);
+            Helpers.Until(() => Helpers.Units(driver).Values.All(u => u.isAvailable), 20);
+            again.Stop();
         }
     }
 }
