@@ -22,9 +22,11 @@ namespace SOLNOTEC.Support
             return Directory.GetFiles(folder, pattern).Select(Path.GetFileName).ToList();
         }
 
+        /// <summary>True for a file or a folder of that name.</summary>
         public static bool Exists(string folder, string name)
         {
-            return File.Exists(Path.Combine(folder, name));
+            string path = Path.Combine(folder, name);
+            return File.Exists(path) || Directory.Exists(path);
         }
 
         /// <summary>Write through a temporary file and a rename, so readers never see a partial file.</summary>

@@ -1,10 +1,13 @@
 using System.Collections.Concurrent;
 using System.Globalization;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Linq;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.Devices;
+using SOLNOTEC.Support;
 using Xunit;
 
 namespace CoolMaster.Tests
@@ -172,6 +175,24 @@ namespace CoolMaster.Tests
             unit.setCoolTemp(23);
             Helpers.Until(() => gateway.Units["1.01"].Set == 73.4);
             gateway.Stop();
+        }
+
+        [Fact]
+        public void A_quiet_link_gets_a_heartbeat_and_is_dropped_and_relinked_when_nothing_answers()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            listener.BeginAcceptTcpClient(null, null);
+            using var tcp = new SOLNOTECTcp { autoReconnect = true, heartbeatInterval = 1, heartbeatTimeout = 1 };
+            int connected = 0, heartbeats = 0, dropped = 0;
+            tcp.onConnected = () => connected++;
+            tcp.onHeartbeat = () => heartbeats++;
+            tcp.onDisconnected = () => dropped++;
+            tcp.Link("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, true);
+
+            Helpers.Until(() => connected == 2, 15);
+            Assert.Equal((1, 1), (heartbeats, dropped));
+            listener.Stop();
         }
 
         [Fact]

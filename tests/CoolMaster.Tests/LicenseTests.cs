@@ -84,6 +84,19 @@ namespace CoolMaster.Tests
         }
 
         [Fact]
+        public void While_not_licensed_the_platform_reports_an_error_and_links_nothing()
+        {
+            using (new Flag("/user/licenses/development", "CoolMaster"))
+            {
+                var host = new Host();
+                var errors = (Crestron.DeviceDrivers.SDK.EntityModel.Values.ConfigurationItemErrors)host.Apply("127.0.0.1", 10102, true);
+                Assert.Equal("CoolMaster is not licensed", errors["license"]);
+                Assert.Equal(0, host.Committed);
+                host.Platform.Dispose();
+            }
+        }
+
+        [Fact]
         public void Dispose_removes_the_entry_file_it_wrote()
         {
             string entry = Path.Combine(Licensed, "~CoolMaster~~1.0.0");
