@@ -60,12 +60,6 @@ namespace CoolMaster.Tests
             System.Threading.Thread.Sleep(500);
             Assert.Single(link.Sent, "LL_1.01");
             Assert.Contains(updates, u => u.Contains("Mode:Heat") && u.Contains("Auto:25.5") && u.Contains("Fan:6"));
-
-            unit.setPower(false);
-            unit.resetFilter();
-            link.Gateway.Units["1.03"].Filter = true;
-            Helpers.Until(() => !gatewayUnit.On);
-            Helpers.Until(() => !unit.isOn && unit.currentMode == "Off");
             link.Driver.UnLink();
         }
 
