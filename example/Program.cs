@@ -66,7 +66,12 @@ class Program
             {
                 case "mode": device.setMode(value); break;
                 case "power": device.setPower(value == "on"); break;
-                case "temp": device.setSetPoint(double.Parse(value, CultureInfo.InvariantCulture)); break;
+                case "temp":
+                    if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double setPoint))
+                        device.setSetPoint(setPoint);
+                    else
+                        Console.WriteLine(cUsage);
+                    break;
                 case "fan": device.setFan(value); break;
                 case "swing": device.setSwing(value); break;
                 case "filter": device.resetFilter(); break;
