@@ -7,13 +7,9 @@ namespace SOLNOTEC.SDK.Extension
     {
         public CPLLCSDKExtensionUIButtonList(ICPLLCOwner owner, string item, int number)
         {
-            Owner = owner;
-            Item = item;
             Number = number;
         }
 
-        public ICPLLCOwner Owner { get; }
-        public string Item { get; }
         public int Number { get; }
         public List<string> Buttons { get; } = new List<string>();
 
@@ -31,12 +27,8 @@ namespace SOLNOTEC.SDK.Extension
         public CPLLCSDKExtensionUIListInterlock(ICPLLCOwner owner, string coverType, int group, string item, int number)
             : base(owner, item, number)
         {
-            CoverType = coverType;
-            Group = group;
         }
 
-        public string CoverType { get; }
-        public int Group { get; }
         public string Current { get; private set; } = string.Empty;
 
         /// <summary>Makes the button current; a name not in the list leaves the current one.</summary>

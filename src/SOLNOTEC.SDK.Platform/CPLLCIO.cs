@@ -26,12 +26,8 @@ namespace SOLNOTEC.SDK.Platform
 
         public CPLLCIO(string displayName, string shortName)
         {
-            DisplayName = displayName;
-            ShortName = shortName;
         }
 
-        public string DisplayName { get; }
-        public string ShortName { get; }
         public ConfigurationArgs Args { get; } = new ConfigurationArgs();
         public DataDrivenConfigurationController ConfigurationController { get; set; }
         public ConfigurationItemErrors Errors { get; } = new ConfigurationItemErrors();

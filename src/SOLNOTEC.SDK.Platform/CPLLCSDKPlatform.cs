@@ -18,7 +18,6 @@ namespace SOLNOTEC.SDK.Platform
         public Action<string> onConsole;
 
         protected readonly DriverImplementationResources resources;
-        protected readonly SOLNOTECBaseDevice platform;
         protected readonly string _driverName;
         protected readonly string version;
         protected string _DisplayName;
@@ -34,7 +33,6 @@ namespace SOLNOTEC.SDK.Platform
                                 SOLNOTECBaseDevice platform, string driverName, string version)
         {
             this.resources = resources;
-            this.platform = platform;
             _driverName = driverName;
             this.version = version;
             _DisplayName = platform.Name;
