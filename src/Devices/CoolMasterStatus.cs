@@ -62,7 +62,7 @@ namespace SOLNOTEC.Devices
             { "5", "Med" },
             { "4", "Low" },
             { "3", "Quiet" },
-            { "1", "Quiet" }
+            { "1", "Silent" }
         };
 
         /// <summary>Louver positions and their codes.</summary>

@@ -58,9 +58,10 @@ namespace SOLNOTEC.Devices
 			if ( CoolMasterProps.hasMode( modes, CoolMasterStatus.modeFan ) )
 				this.modes.Add( cFan, CoolMasterStatus.modeFan );
 
+			// A speed matches by its first letter, so both "low,med,high,auto" and "lmha" match.
 			foreach ( KeyValuePair<string, string> level in CoolMasterStatus.cSpeeds )
-				if ( speeds.IndexOf( level.Value, StringComparison.OrdinalIgnoreCase ) >= 0 )
-					this.fanModes.Add( level.Key, level.Value );
+				if ( speeds.IndexOf( level.Value.Substring( 0, 1 ), StringComparison.OrdinalIgnoreCase ) >= 0 )
+					this.fanModes.Add( level.Value, level.Key );
 
 			SOLNOTECRange[] ranges = { this.heat, this.cool, this.auto };
 
@@ -134,8 +135,9 @@ namespace SOLNOTEC.Devices
 				cool.value = setpoint;
 				auto.value = setpoint;
 
+				string speed;
 				if ( !string.IsNullOrEmpty( status.Speed ) )
-					currentFanMode = CoolMasterStatus.speedName( status.Speed );
+					currentFanMode = CoolMasterStatus.cSpeeds.TryGetValue( CoolMasterStatus.speedName( status.Speed ), out speed ) ? speed : status.Speed;
 				setFailureCode( status.Failure );
 				setFilterSign( status.Filter );
 				setIsDemand( status.Demand );
@@ -191,7 +193,7 @@ namespace SOLNOTEC.Devices
 			onConsole?.Invoke( $"CoolMasterUnit {ID} setPower {on}" );
 			isOn = on;
 			currentMode = on ? effectiveMode( acMode ) : cOff;
-			driver.Command( (on ? "set_unit_on" : "set_unit_off") + " " + ID, ID );
+			driver.Command( (on ? "set_unit_on://" : "set_unit_off://") + ID, ID );
 		}
 
 		public override void sendFanCommand( string command )

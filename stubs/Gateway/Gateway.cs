@@ -32,6 +32,10 @@ namespace GatewayStandIn
     {
         private static readonly Regex cUnitId = new Regex(@"^[0-9]+\.[0-9]+$");
         private static readonly string[] cModes = { "cool", "heat", "auto", "dry", "fan" };
+        private static readonly Dictionary<string, string> cSpeeds = new Dictionary<string, string>
+        {
+            { "7", "Auto" }, { "6", "High" }, { "5", "Med" }, { "4", "Low" }, { "3", "Quiet" }, { "1", "Silent" }
+        };
         private static readonly string[] cUnitCommands = { "STATUS", "NAME", "LOUVER", "set_unit_on", "set_unit_off", "set_ac_temp",
                                                            "set_ac_speed", "set_ac_louver", "reset_filter" };
 
@@ -144,7 +148,9 @@ namespace GatewayStandIn
                 case "set_ac_speed":
                     if (value == null)
                         return "Bad Format";
-                    unit.Speed = value;
+                    if (!cSpeeds.TryGetValue(value, out string speed))
+                        return "Bad Parameter";
+                    unit.Speed = speed;
                     break;
                 case "set_ac_louver":
                     if (unit.Louver == "none")

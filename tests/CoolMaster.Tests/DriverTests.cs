@@ -17,7 +17,7 @@ namespace CoolMaster.Tests
         [Fact]
         public void Discovery_over_tcp_names_units_and_offers_their_modes_fans_and_louvers()
         {
-            var gateway = Helpers.StartGateway();
+            var gateway = Helpers.StartGateway(l => l.StartsWith("L1.03") ? l.Replace("low,med,high", "l,m,h,q") : l);
             using var driver = new SOLNOTECCoolMaster();
             var added = new ConcurrentQueue<SOLNOTECBaseDevice>();
             driver.onAdd = added.Enqueue;
@@ -28,7 +28,8 @@ namespace CoolMaster.Tests
             var units = Helpers.Units(driver);
             Assert.Equal(new[] { "Off", "Cool", "Heat", "Auto", "Dry", "Fan" }, units["1.01"].modes.Keys);
             Assert.Equal(new[] { "Off", "Cool", "Dry", "Fan" }, units["1.02"].modes.Keys);
-            Assert.Equal(new[] { "Auto", "High", "Low" }, units["1.02"].fanModes.Values);
+            Assert.Equal(new[] { "Auto", "High", "Low" }, units["1.02"].fanModes.Keys);
+            Assert.Equal(new[] { "High", "Med", "Low", "Quiet" }, units["1.03"].fanModes.Keys);
             Assert.Equal("Off", units["1.01"].currentMode);
             Assert.Equal("Dry", units["1.02"].currentMode);
             Assert.Equal("AUTO", units["1.01"].currentSwing);
@@ -49,7 +50,7 @@ namespace CoolMaster.Tests
 
             unit.sendModeCommand("Heat");
             unit.setCoolTemp(25.5);
-            unit.sendFanCommand("6");
+            unit.sendFanCommand("High");
             unit.sendSwingCommand("SWING");
             var gatewayUnit = link.Gateway.Units["1.01"];
             Helpers.Until(() => gatewayUnit.Louver == "6");
@@ -59,7 +60,7 @@ namespace CoolMaster.Tests
             Helpers.Until(() => link.Sent.Contains("LL_1.01"));
             System.Threading.Thread.Sleep(500);
             Assert.Single(link.Sent, "LL_1.01");
-            Assert.Contains(updates, u => u.Contains("Mode:Heat") && u.Contains("Auto:25.5") && u.Contains("Fan:6"));
+            Assert.Contains(updates, u => u.Contains("Mode:Heat") && u.Contains("Auto:25.5") && u.Contains("Fan:High"));
             link.Driver.UnLink();
         }
 

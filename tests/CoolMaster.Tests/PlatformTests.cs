@@ -69,7 +69,7 @@ namespace CoolMaster.Tests
 
             paired.setMode("Heat");
             paired.setSetPoint(23.5);
-            paired.setFan("6");
+            paired.setFan("High");
             paired.resetFilter();
             var unit = gateway.Units["1.03"];
             Helpers.Until(() => !unit.Filter);
