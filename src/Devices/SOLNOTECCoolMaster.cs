@@ -167,6 +167,7 @@ namespace SOLNOTEC.Devices
             // base members they call are still in place.
             UnLink();
             base.Dispose();
+            replied.Dispose();
         }
 
         /// <summary>
