@@ -649,15 +649,15 @@ namespace SOLNOTEC.Devices
         /// </summary>
         internal string ToToggled(double stored)
         {
-            double celsius = stored;
+            double converted = stored;
             // Caller C, gateway F: 22.0 is sent as 71.6.
             if (isCelsius && !gatewayCelsius)        // caller is C, gateway is F
-                celsius = (stored * 9 / 5) + 32;
+                converted = (stored * 9 / 5) + 32;
             // Caller F, gateway C: 72.0 is sent as 22.2.
             if (!isCelsius && gatewayCelsius)        // caller is F, gateway is C
-                celsius = ((stored - 32) * 5) / 9;
+                converted = ((stored - 32) * 5) / 9;
             // Invariant culture keeps a '.' decimal point whatever the controller's locale.
-            return Math.Round(celsius, 1).ToString("0.0", CultureInfo.InvariantCulture);
+            return Math.Round(converted, 1).ToString("0.0", CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -669,7 +669,7 @@ namespace SOLNOTEC.Devices
             if (isCelsius && !readingCelsius)
                 return Math.Round(((reading - 32) * 5) / 9, 1);   // F to C
             // Example: 22.0C read back for a Fahrenheit caller gives 71.6.
-            if (!isCelsius & readingCelsius)
+            if (!isCelsius && readingCelsius)
                 return Math.Round((reading * 9 / 5) + 32, 1);    // C to F
             return reading;
         }
@@ -768,7 +768,7 @@ namespace SOLNOTEC.Devices
         /// </summary>
         public void Received(string data)
         {
-            onConsole?.Invoke("SOLNOTECCoolMaster.Received resp=" + data?.Replace("\r", "\\r").Replace("\n", "\\n") + "");
+            onConsole?.Invoke("SOLNOTECCoolMaster.Received resp=" + data?.Replace("\r", "\\r").Replace("\n", "\\n"));
             if (String.IsNullOrEmpty(data))
             {
                 return;
@@ -797,7 +797,7 @@ namespace SOLNOTEC.Devices
         {
             if (line.Length == 0)
                 return;
-            onConsole?.Invoke("SOLNOTECCoolMaster.ProcessLine line=" + line + "");
+            onConsole?.Invoke("SOLNOTECCoolMaster.ProcessLine line=" + line);
             lock (pendingLock)
             {
                 PendingCommand item = pending;
