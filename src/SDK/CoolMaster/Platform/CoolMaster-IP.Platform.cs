@@ -83,7 +83,7 @@ namespace SOLNOTEC.SDK.CoolMaster.Platform
             CIO.onException = onException;
             // Empty address with the default port; setLink falls back to the same port when the
             // configured one is zero or negative.
-            CIO.establishIP(string.Empty, 10102);
+            CIO.establishIP(string.Empty, SOLNOTECCoolMaster.cDefaultPort);
             CIO.addStep(stepId: "Network");
             CIO.addLM(_platform.URL);
             CIO.addTempScale(isCelsius: true);
@@ -156,7 +156,7 @@ namespace SOLNOTEC.SDK.CoolMaster.Platform
             bool connectEncrypt =
                                 encrypted == "__AdvancedConfigurationStep_Encryption_Encrypt__";
 
-            if (port <= 0) port = 10102;
+            if (port <= 0) port = SOLNOTECCoolMaster.cDefaultPort;
             string linkInfo = $"{ip}.{port}.{connectEncrypt}.{CIO.isCelsius}";
             // An empty address never links and leaves the last link info as it was.
             if (!string.IsNullOrEmpty(ip) && linkInfo != lastLinkInfo)
