@@ -101,10 +101,10 @@ namespace SOLNOTEC.Devices
             if (tokens.Length < 8 || !cLineRx.IsMatch(tokens[0]))
                 return null;
 
-            bool isCelsius; double set, room;   // Out vars
+            bool isCelsius; double set, room;
             // The scale comes from the set point; the room value's own suffix is parsed but not
             // kept.
-            if (!TryDegrees(tokens[2], out set, out isCelsius) || !TryDegrees(tokens[3], out room, out bool pureC))
+            if (!TryDegrees(tokens[2], out set, out isCelsius) || !TryDegrees(tokens[3], out room, out bool roomCelsius))
                 return null;
 
             CoolMasterStatus status = new CoolMasterStatus();

@@ -105,17 +105,17 @@ namespace SOLNOTEC.Devices
 				isAvailable );
 		}
 
-		internal void handleStatusLouvers( bool ok, string json )
+		internal void handleStatusLouvers( bool ok, string louver )
 		{
-			onConsole?.Invoke( $"{ID} Louver List {ok}\n{json}" );
+			onConsole?.Invoke( $"{ID} Louver List {ok}\n{louver}" );
 
-			if ( !ok || string.IsNullOrEmpty( json ) || json == CoolMasterStatus.louverNone )
+			if ( !ok || string.IsNullOrEmpty( louver ) || louver == CoolMasterStatus.louverNone )
 				return;
 
 			foreach ( KeyValuePair<string, string> swing in CoolMasterStatus.cLouvers )
 				swingModes.Add( swing.Key, swing.Value );
 
-			currentSwing = CoolMasterStatus.louverName( json );
+			currentSwing = CoolMasterStatus.louverName( louver );
 		}
 
 		internal bool handleStatus( CoolMasterStatus status )
